@@ -1,0 +1,8 @@
+namespace PaymentGateway.Handler
+{
+    public interface IBadRequestCounter
+    {
+        int InsertBadRequest(string ipAddress);
+        int GetBadRequestCount(string ipAddress);
+    }
+}

@@ -1,0 +1,83 @@
+using Newtonsoft.Json;
+using Shared.DbCalls;
+using Shared.Extensions;
+using Shared.Helper;
+using Shared.Models.Handlers;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using System.Web.Mvc;
+
+namespace PaymentGateway.Handler
+{
+    public class UserAuditFilter : ActionFilterAttribute
+    {
+        private readonly IAuditTrial mySql;
+        private const string StopwatchKey = "AuditStopWatch";
+
+        public UserAuditFilter(IAuditTrial _mysql)
+        {
+            mySql = _mysql;
+        }
+
+        public override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            AuditTB auditData = GenerateBaseAUditData();
+            string actionName = filterContext.ActionDescriptor.ActionName;
+            string controllerName = filterContext.ActionDescriptor.ControllerDescriptor.ControllerName;
+            var request = filterContext.HttpContext.Request;
+            auditData.PageAccessed = request.RawUrl;
+
+            auditData.ControllerName = controllerName;
+            auditData.ActionName = actionName;
+
+            if (filterContext.ActionParameters != null && filterContext.ActionParameters.Any())
+            {
+                auditData.BodyData = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.ActionParameters);
+            }
+
+            auditData.Headers = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.HttpContext.Request.Headers.ToDictionary());
+
+            mySql.InsertAuditTrail(auditData);
+
+
+            var stopwatch = Stopwatch.StartNew();
+            filterContext.HttpContext.Items.Add(StopwatchKey, stopwatch);
+
+            StringBuilder be1 = new StringBuilder();
+            be1.Append(string.Format("Executing controller {0}, action {1}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName));
+            Logger.Info(be1.ToString());
+            base.OnActionExecuting(filterContext);
+        }
+
+        private static AuditTB GenerateBaseAUditData()
+        {
+            AuditTB auditData = new AuditTB();
+            auditData.UserID = Shared.Helper.Environments.GetUserTrackerId;
+            auditData.SessionID = System.Web.HttpContext.Current?.Session?.SessionID;
+            auditData.IPAddress = Shared.Helper.Environments.GetUserIpAddress;
+
+            auditData.RequestedOn = DateTime.Now;
+            return auditData;
+        }
+
+        public override void OnActionExecuted(ActionExecutedContext filterContext)
+        {
+            if (filterContext.HttpContext.Items[StopwatchKey] is Stopwatch stopwatch)
+            {
+                stopwatch.Stop();
+                var time = stopwatch.ElapsedMilliseconds;
+                StringBuilder be1 = new StringBuilder();
+                be1.Append(string.Format("Finished executing controller {0},action {1} -time spent {2}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName, time));
+                Logger.Info(be1.ToString());
+                filterContext.HttpContext.Items.Remove(StopwatchKey);
+            }
+            var auditData = GenerateBaseAUditData();
+            auditData.BodyData = $"OnResultExecuted-> Exception Handled: {filterContext.ExceptionHandled} IsCancelled: {filterContext.Canceled}";
+            mySql.InsertAuditTrail(auditData);
+
+            base.OnActionExecuted(filterContext);
+        }
+    }
+}

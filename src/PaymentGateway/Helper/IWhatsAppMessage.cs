@@ -1,0 +1,7 @@
+namespace PaymentGateway.Helper
+{
+    public interface IWhatsAppMessage
+    {
+        bool TriggerWhatsApp(string message);
+    }
+}

@@ -1,0 +1,6 @@
+namespace PaymentGateway.Helper
+{
+    public class MenuHelper
+    {
+    }
+}
