@@ -37,7 +37,7 @@ namespace PaymentGateway.Controllers
         }
         public ActionResult Failed()
         {
-            return View("Error", " PaymentResponse");
+            return View("Error", (object)" PaymentResponse");
         }
 
         [HttpPost]
@@ -69,7 +69,7 @@ namespace PaymentGateway.Controllers
         private PGStatusResponse ExtractData(FormCollection formCollection, string logInfo)
         {
             PaymentGatewayResponse op = new PaymentGatewayResponse();
-            Logger.Info(logInfo + formCollection.ToJSON());
+            Logger.Info(logInfo + formCollection.ToJson());
             var val = formCollection.GetSanitizedValue("encResp");
             var orderno = formCollection.GetSanitizedValue("orderNo");
             var resp = new PGStatusResponse();

@@ -1,0 +1,46 @@
+using Dapper;
+using System;
+using System.Configuration;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+
+namespace Shared.Helpers
+{
+    /// <summary>
+    /// Runs stored procedures on the Web.config connection string of the given name; its providerName picks the ADO.NET provider.
+    /// </summary>
+    public class BaseRepository
+    {
+        private readonly ConnectionStringSettings settings;
+
+        public BaseRepository(string connectionName)
+        {
+            settings = ConfigurationManager.ConnectionStrings[connectionName];
+        }
+
+        protected DbConnection Connect()
+        {
+            var connection = DbProviderFactories.GetFactory(settings.ProviderName).CreateConnection();
+            connection.ConnectionString = settings.ConnectionString;
+            connection.Open();
+            return connection;
+        }
+
+        /// <summary>
+        /// The first row of the procedure's result, or null. A procedure parameter that the caller left out is sent as NULL.
+        /// </summary>
+        public T ExecuteWithSingleOuput<T>(string procedure, DynamicParameters param)
+        {
+            using (var connection = Connect())
+            {
+                var declared = connection.Query<string>("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @procedure AND PARAMETER_NAME IS NOT NULL", new { procedure });
+                foreach (var name in declared.Where(n => !param.ParameterNames.Contains(n, StringComparer.OrdinalIgnoreCase)))
+                {
+                    param.Add(name, null);
+                }
+                return connection.QueryFirstOrDefault<T>(procedure, param, commandType: CommandType.StoredProcedure);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Shared.Models.Google.Shortner
+{
+    public class UrlShortnerResponse
+    {
+        public string shortUrl { get; set; }
+    }
+}
