@@ -119,11 +119,11 @@ namespace PaymentGateway.Controllers
                 switch (sendEmailType)
                 {
                     case SendEmailType.MerchantRedirectEmail:
-                        surl = $"https://cdn.misavan.online/EmailTemplate/merchant_transaction_reciept_{successOrFailure}_model.html";
+                        surl = $"{Environments.EmailTemplateUrl}/EmailTemplate/merchant_transaction_reciept_{successOrFailure}_model.html";
                         break;
                     case SendEmailType.NormalRedirectEmail:
                     default:
-                        surl = $"https://cdn.misavan.online/EmailTemplate/transaction_reciept_{successOrFailure}_model.html";
+                        surl = $"{Environments.EmailTemplateUrl}/EmailTemplate/transaction_reciept_{successOrFailure}_model.html";
                         break;
                 }
 

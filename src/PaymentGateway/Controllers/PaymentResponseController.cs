@@ -270,13 +270,16 @@ namespace PaymentGateway.Controllers
                 TransactionRequestId = Guid.Parse(op?.DecryptedData.order_id)
             };
             var res = dbCalls.GetCcAvenueResponse(_parameter);
-            SendEmailToUser(MerchantDetail.EmailAddress, SendEmailType.CustomerGatewayReponse, res, "Payment Gateway Response from C2C");
-            object[] objects = new object[]
+            if (MerchantDetail != null)
             {
-                resp, op.DecryptedData, MerchantDetail
-            };
-            MerchantDetail.OrderStatus = res.OrderStatus;
-            SendEmailToUser(MerchantDetail.MerchantEmailAddress, Shared.Models.Enum.SendEmailType.MerchantGatewayReponse, objects, "Payment Gate Response for Merchant");
+                SendEmailToUser(MerchantDetail.EmailAddress, SendEmailType.CustomerGatewayReponse, res, "Payment Gateway Response from C2C");
+                object[] objects = new object[]
+                {
+                    resp, op.DecryptedData, MerchantDetail
+                };
+                MerchantDetail.OrderStatus = res.OrderStatus;
+                SendEmailToUser(MerchantDetail.MerchantEmailAddress, Shared.Models.Enum.SendEmailType.MerchantGatewayReponse, objects, "Payment Gate Response for Merchant");
+            }
             return resp;
         }
     }

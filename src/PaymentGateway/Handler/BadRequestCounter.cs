@@ -19,7 +19,7 @@ namespace PaymentGateway.Handler
 
         public int InsertBadRequest(string ipAddress)
         {
-            DateTime expirationTime = DateTime.Now;
+            DateTime expirationTime = DateTime.Now.AddMinutes(30);
             List<DateTime> timeList = redisHelper.Get<List<DateTime>>(ipAddress);
 
             if (timeList == null || timeList.Any() == false)
