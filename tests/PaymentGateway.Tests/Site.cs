@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Web;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -23,6 +22,7 @@ namespace PaymentGateway.Tests
     }
 
     /// <summary>
+    /// (System.Web's HttpUtility is not used here: under Mono it swaps the test's App.config for a web configuration.)
     /// The site as ./run.sh serves it (http://localhost:8080), its MariaDB database and its Redis cache.
     /// Each test starts with a new browser and no bad requests counted against this machine's address.
     /// </summary>
@@ -61,7 +61,7 @@ namespace PaymentGateway.Tests
 
         protected static Dictionary<string, string> HiddenInputs(string html) =>
             Regex.Matches(html, "<input[^>]*type=\"hidden\"[^>]*>").Cast<Match>()
-                .ToDictionary(tag => Attribute(tag.Value, "name"), tag => HttpUtility.HtmlDecode(Attribute(tag.Value, "value")));
+                .ToDictionary(tag => Attribute(tag.Value, "name"), tag => WebUtility.HtmlDecode(Attribute(tag.Value, "value")));
 
         private static string Attribute(string tag, string name) => Regex.Match(tag, " " + name + "=\"([^\"]*)\"").Groups[1].Value;
 
@@ -95,8 +95,7 @@ namespace PaymentGateway.Tests
             var fields = HiddenInputs(page.Body);
             Assert.Equal("AVDEMO00TEST00", fields["access_code"]);
             var plain = new CCACrypto().Decrypt(fields["encRequest"], WorkingKey);
-            var query = HttpUtility.ParseQueryString(plain);
-            return query.AllKeys.Where(k => !string.IsNullOrEmpty(k)).ToDictionary(k => k, k => query[k]);
+            return plain.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(new[] { '=' }, 2)).ToDictionary(f => f[0], f => WebUtility.UrlDecode(f[1]));
         }
 
         /// <summary>The gateway's callback for a request, with the changes given to what the gateway answers.</summary>
@@ -110,7 +109,7 @@ namespace PaymentGateway.Tests
             answer["billing_name"] = "Asha Rao";
             answer["trans_date"] = "18/12/2026 10:00:00";
             Change(answer, changes);
-            var encResp = new CCACrypto().Encrypt(string.Join("&", answer.Select(f => f.Key + "=" + HttpUtility.UrlEncode(f.Value))), WorkingKey);
+            var encResp = new CCACrypto().Encrypt(string.Join("&", answer.Select(f => f.Key + "=" + WebUtility.UrlEncode(f.Value))), WorkingKey);
             return Post("/PaymentResponse/Index", new Dictionary<string, string> { ["encResp"] = encResp, ["orderNo"] = orderNo ?? request["order_id"] }, referer);
         }
 
