@@ -1,5 +1,6 @@
 using Dapper;
 using System;
+using System.Collections.Concurrent;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
@@ -12,6 +13,7 @@ namespace Shared.Helpers
     /// </summary>
     public class BaseRepository
     {
+        private static readonly ConcurrentDictionary<string, string[]> declaredParameters = new ConcurrentDictionary<string, string[]>();
         private readonly ConnectionStringSettings settings;
 
         public BaseRepository(string connectionName)
@@ -28,13 +30,15 @@ namespace Shared.Helpers
         }
 
         /// <summary>
-        /// The first row of the procedure's result, or null. A procedure parameter that the caller left out is sent as NULL.
+        /// The first row of the procedure's result, or null. A procedure parameter that the caller left out is sent as NULL;
+        /// each procedure's parameter names are read once.
         /// </summary>
         public T ExecuteWithSingleOuput<T>(string procedure, DynamicParameters param)
         {
             using (var connection = Connect())
             {
-                var declared = connection.Query<string>("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @procedure AND PARAMETER_NAME IS NOT NULL", new { procedure });
+                var declared = declaredParameters.GetOrAdd(settings.ConnectionString + "|" + procedure, _ => connection.Query<string>(
+                    "SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @procedure AND PARAMETER_NAME IS NOT NULL", new { procedure }).ToArray());
                 foreach (var name in declared.Where(n => !param.ParameterNames.Contains(n, StringComparer.OrdinalIgnoreCase)))
                 {
                     param.Add(name, null);
