@@ -54,10 +54,9 @@ namespace PaymentGateway.Tests
             Assert.Equal(pending.request.ToString(), HiddenInputs(page.Body)["RequestId"]);
 
             var paid = NewPaymentRequest();
-            var gateway = GatewayRequest(Post("/MakePayment/Create", Change(HiddenInputs(Get($"/MakePayment/Initiate/{paid.profile}/{paid.request}").Body), new[] { "AgreeCheckBox=true" })));
-            Callback(gateway, "Success");
+            Callback(PayStoredRequest(paid), "Success");
             page = Get($"/MakePayment/Initiate/{paid.profile}/{paid.request}");
-            Assert.Contains("already been paid", page.Body);
+            Assert.Contains("Payment completed", page.Body);
             Assert.Contains("110012345", page.Body);
             Assert.Equal(1, Scalar<int>("SELECT COUNT(*) FROM TransactionRequest WHERE Id = @id AND PaymentUrl LIKE 'http%'", new { id = paid.request.ToString() }));
         }
@@ -66,17 +65,17 @@ namespace PaymentGateway.Tests
         public void PayingAStoredRequestPostsToTheGatewayAndItsCallbackEndsOnItsResult()
         {
             var ids = NewPaymentRequest();
-            var form = HiddenInputs(Get($"/MakePayment/Initiate/{ids.profile}/{ids.request}").Body);
-            form["AgreeCheckBox"] = "true";
-            var request = GatewayRequest(Post("/MakePayment/Create", form));
+            var request = PayStoredRequest(ids);
             Assert.Equal(ids.request.ToString(), request["order_id"]);
             Assert.Equal("250.00", request["amount"]);
             Assert.Equal(ids.profile.ToString(), request["merchant_param1"]);
 
             var result = Callback(request, "Success");
             Assert.Equal(200, result.Status);
+            Assert.Contains("Payment completed", result.Body);
             Assert.Contains("110012345", result.Body);
-            Assert.Equal(1, Scalar<int>("SELECT COUNT(*) FROM CcAvenueResponse WHERE order_id = @id", new { id = ids.request.ToString() }));
+            Assert.Equal(1, Scalar<int>("SELECT PaymentStatus FROM TransactionRequest WHERE Id = @id", new { id = ids.request.ToString() }));
+            Assert.Equal(0, Scalar<int>("SELECT ValidationErrorCount FROM CcAvenueResponse WHERE order_id = @id", new { id = ids.request.ToString() }));
         }
 
         [Fact]

@@ -24,6 +24,16 @@ namespace PaymentGateway.Tests
         }
 
         [Fact]
+        public void AnotherAmountFailsAStoredRequestAndItsPageThenShowsItFailed()
+        {
+            var ids = NewPaymentRequest();
+            var page = Callback(PayStoredRequest(ids), "Success", changes: "amount=1.00");
+            Assert.Contains("Payment failed", page.Body);
+            Assert.Equal(2, Scalar<int>("SELECT PaymentStatus FROM TransactionRequest WHERE Id = @id", new { id = ids.request.ToString() }));
+            Assert.Contains("Payment failed", Get($"/MakePayment/Initiate/{ids.profile}/{ids.request}").Body);
+        }
+
+        [Fact]
         public void AnOrderNoOtherThanTheOrderIdFailsTheOrder()
         {
             var request = SentRequest();

@@ -98,6 +98,14 @@ namespace PaymentGateway.Tests
             return plain.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(new[] { '=' }, 2)).ToDictionary(f => f[0], f => WebUtility.UrlDecode(f[1]));
         }
 
+        /// <summary>Opens a stored request's payment page, agrees and pays: the request sent to the gateway.</summary>
+        protected Dictionary<string, string> PayStoredRequest((Guid profile, Guid request) ids)
+        {
+            var form = HiddenInputs(Get($"/MakePayment/Initiate/{ids.profile}/{ids.request}").Body);
+            form["AgreeCheckBox"] = "true";
+            return GatewayRequest(Post("/MakePayment/Create", form));
+        }
+
         /// <summary>The gateway's callback for a request, with the changes given to what the gateway answers.</summary>
         protected Page Callback(Dictionary<string, string> request, string orderStatus, string orderNo = null, string referer = "https://test.ccavenue.com/", params string[] changes)
         {

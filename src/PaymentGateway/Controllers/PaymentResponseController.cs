@@ -193,9 +193,9 @@ namespace PaymentGateway.Controllers
                                     validationError++;
                                 }
 
-                                if (_dealerId != dbDataOnRequest.Dealer)
+                                if (_agentId != dbDataOnRequest.Dealer)
                                 {
-                                    Logger.Error(logInfo + $"->ExtractData-> DbDataOnRequest.UserId is Not IsValid {_dealerId} {dbDataOnRequest.Dealer}");
+                                    Logger.Error(logInfo + $"->ExtractData-> DbDataOnRequest.UserId is Not IsValid {_agentId} {dbDataOnRequest.Dealer}");
                                     validationError++;
                                 }
                             }
