@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Helpers;
 using System.Web.Mvc;
@@ -44,7 +45,7 @@ namespace PaymentGateway
         private void LogIncomingRequest(HttpRequest req)
         {
             string refererUrl = req?.UrlReferrer?.AbsoluteUri;
-            Logger.LogData("GlobalAsax Referrer URL ", refererUrl, "req.params", req?.Params?.ToJson());
+            Logger.LogData("GlobalAsax Referrer URL ", refererUrl, "req.querystring", req?.QueryString?.ToJson());
         }
 
         protected void Application_BeginRequest(Object source, EventArgs e)
@@ -60,7 +61,7 @@ namespace PaymentGateway
                     Logger.Error( $"Application_BeginRequest ->Application_BeginRequest->ValidateUrl banRequestCont {banRequestCont}");
                     Response.Redirect("~/ErrorHandler/UnAuthorized", true);
                 }
-                if (string.IsNullOrEmpty(Req.CurrentExecutionFilePath))
+                if (!string.IsNullOrEmpty(Req.CurrentExecutionFilePath))
                 {
                     HandleNonIndianUser(ipAddress);
                 }
@@ -100,9 +101,9 @@ namespace PaymentGateway
             var ip = forwardedFor.Split(',');
             if (ip.Length > 0)
             {
-                var result = ip[0];
+                var result = ip[ip.Length - 1].Trim();
                 if (result.ToLower().Contains("trace"))
-                    return result.Replace("Trace", "");
+                    return Regex.Replace(result, "trace", "", RegexOptions.IgnoreCase);
                 return result;
             }
             var clientIp = ip.FirstOrDefault(f =>

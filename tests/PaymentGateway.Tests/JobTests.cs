@@ -33,6 +33,7 @@ namespace PaymentGateway.Tests
         {
             var form = PayForm("pay-" + Guid.NewGuid() + "@example.com");
             var page = Post("/MakePayment/PayMerchant", form);
+            Assert.DoesNotContain(form["EmailAddress"], SiteLog());
             Assert.Contains("action=\"https://test.ccavenue.com/transaction/transaction.do?command=initiateTransaction\"", page.Body);
             var request = GatewayRequest(page);
             Assert.Equal(form["RequestId"], request["order_id"]);

@@ -52,10 +52,12 @@ namespace PaymentGateway.Tests
         }
 
         [Fact]
-        public void AnAnswerThatDoesNotDecryptShowsNoResult()
+        public void AnAnswerThatDoesNotDecryptShowsThePaymentFailed()
         {
-            var page = Post("/PaymentResponse/Index", new Dictionary<string, string> { ["encResp"] = "00ff00ff", ["orderNo"] = Guid.NewGuid().ToString() });
-            Assert.Equal("/ErrorHandler", page.Location);
+            var orderNo = Guid.NewGuid().ToString();
+            var page = Post("/PaymentResponse/Index", new Dictionary<string, string> { ["encResp"] = "00ff00ff", ["orderNo"] = orderNo });
+            Assert.Contains("Payment failed", page.Body);
+            Assert.Equal(0, Scalar<int>("SELECT COUNT(*) FROM CcAvenueResponse WHERE OrderIdInResponse = @orderNo", new { orderNo }));
         }
     }
 
@@ -70,6 +72,7 @@ namespace PaymentGateway.Tests
             var page = Post("/MakePayment/PayMerchant", PayForm("trap@example.com", change));
             Assert.StartsWith("/MakePayment", page.Location);
             Assert.DoesNotContain("encRequest", page.Body);
+            Assert.Matches("Contact your provider with reference Id: [0-9a-f-]{36}", Get(page.Location).Body);
         }
 
         [Fact]
@@ -96,9 +99,12 @@ namespace PaymentGateway.Tests
         public void APaymentPostWithoutTheAntiForgeryTokenIsAuditedAndRefused()
         {
             var before = Scalar<int>("SELECT COUNT(*) FROM AuditTB WHERE ThreatScore = 10", null);
-            var page = Post("/MakePayment/PayMerchant", PayForm("forged@example.com", "__RequestVerificationToken"));
+            var email = "forged-" + Guid.NewGuid() + "@example.com";
+            var page = Post("/MakePayment/PayMerchant", PayForm(email, "__RequestVerificationToken"));
             Assert.StartsWith("/ErrorHandler", page.Location);
             Assert.Equal(before + 1, Scalar<int>("SELECT COUNT(*) FROM AuditTB WHERE ThreatScore = 10", null));
+            Assert.StartsWith("[\"Request\"]{", Scalar<string>("SELECT BodyData FROM AuditTB WHERE ThreatScore = 10 ORDER BY Id DESC LIMIT 1", null));
+            Assert.DoesNotContain(email, SiteLog());
         }
 
         [Fact]
@@ -111,6 +117,7 @@ namespace PaymentGateway.Tests
         [Fact]
         public void AnAddressIsBannedAfterMaxBadIpCountBadRequests()
         {
+            browser.DefaultRequestHeaders.Add("X-Forwarded-For", "10.1.2.3");
             for (int i = 0; i < 4; i++)
             {
                 Post("/MakePayment/PayMerchant", new Dictionary<string, string> { ["x"] = "1" });

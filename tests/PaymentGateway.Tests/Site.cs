@@ -139,12 +139,26 @@ namespace PaymentGateway.Tests
             return ids;
         }
 
-        /// <summary>The mails in the site's pickup folder addressed to the given address.</summary>
-        protected static List<string> MailsTo(string address)
+        private static string SiteFile(string path)
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "PaymentGateway.sln"))) root = Path.GetDirectoryName(root.TrimEnd('/'));
-            var folder = Path.Combine(root, "src/PaymentGateway/App_Data/Mail");
+            return Path.Combine(root, "src/PaymentGateway/App_Data", path);
+        }
+
+        /// <summary>The site's log so far.</summary>
+        protected static string SiteLog()
+        {
+            using (var reader = new StreamReader(new FileStream(SiteFile("Logs/pg.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>The mails in the site's pickup folder addressed to the given address.</summary>
+        protected static List<string> MailsTo(string address)
+        {
+            var folder = SiteFile("Mail");
             return Directory.Exists(folder)
                 ? Directory.GetFiles(folder).Select(File.ReadAllText).Where(mail => mail.Contains("To: " + address)).ToList()
                 : new List<string>();

@@ -65,7 +65,7 @@ namespace PaymentGateway.Controllers
         protected ActionResult MakePaymentErrorView(string message = "You are not authorized to perform payment, Contact your provider with reference Id: ")
         {
             emailHelper.RunAsync("redirect request came", "Redirect REquest", EmailType.LogExceptionEmail, "");
-            return RedirectToAction("Index", "MakePayment", message + Environments.GetUserTrackerId);
+            return RedirectToAction("Index", "MakePayment", new { message = message + Environments.GetUserTrackerId });
         }
 
         protected void LogData(params string[] input)

@@ -141,7 +141,7 @@ namespace PaymentGateway.Controllers
                             {
                                 Logger.Error("Cache Response is Null or False for Key: " + encryptionKeyContent);
                                 validationError++;
-                                amountValStatus = MerchantDetail != null && MerchantDetail.ResponseStatus != Status.Completed;
+                                amountValStatus = MerchantDetail != null && MerchantDetail.ResponseStatus != Status.Completed && decryptedData.amount == MerchantDetail.Amount;
                             }
                             else if (decryptedData.amount == MerchantDetail.Amount)
                             {
@@ -251,23 +251,23 @@ namespace PaymentGateway.Controllers
             var time = DateTime.Now.ToString() + " ";
             Logger.Info(logInfo + "End Status " + resp.ResponseStatus.ToString());
             shortUrl.hostname = Request.Url.Host;
-            var shortReponse = string.IsNullOrEmpty(resp.ShortUrl) ? shortUrl.GenerateShortLink(op?.DecryptedData.merchant_param1, op?.DecryptedData.order_id) : new UrlShortnerResponse() { shortUrl = resp.ShortUrl };
+            var shortReponse = string.IsNullOrEmpty(resp.ShortUrl) ? shortUrl.GenerateShortLink(op?.DecryptedData?.merchant_param1, op?.DecryptedData?.order_id) : new UrlShortnerResponse() { shortUrl = resp.ShortUrl };
             if (string.IsNullOrEmpty(resp.ShortUrl))
             {
-                if (!string.IsNullOrEmpty(shortReponse?.shortUrl))
+                if (!string.IsNullOrEmpty(shortReponse?.shortUrl) && Guid.TryParse(op?.DecryptedData?.order_id, out Guid orderId))
                 {
-                    dbCalls.UpdatePaymentURL(Guid.Parse(op?.DecryptedData.order_id), shortReponse?.shortUrl);
+                    dbCalls.UpdatePaymentURL(orderId, shortReponse?.shortUrl);
                 }
             }
             string message = resp.ResponseStatus == Status.Completed ? "New Payment is " + Status.Completed.ToString() + " Done at " + shortReponse?.shortUrl + " for " + resp.Amount + " at " + time : "New Payment is " + Status.Rejected.ToString() + " at " + shortReponse?.shortUrl + " for " + resp.Amount + " at " + time + " due to " + resp.FailureMessage;
             resp.ShortUrl = shortReponse?.shortUrl;
             whatsAppHelper.TriggerWhatsApp(message);
             time = time + DateTime.Now.ToString() + " ";
-            emailHelper.SendMailWithBuildingBody(logInfo, new object[] { resp, op.DecryptedData, MerchantDetail });
+            emailHelper.SendMailWithBuildingBody(logInfo, new object[] { resp, op?.DecryptedData, MerchantDetail });
             var _parameter = new MakePaymentRequest()
             {
-                UserProfileId = Guid.Parse(op?.DecryptedData.merchant_param1),
-                TransactionRequestId = Guid.Parse(op?.DecryptedData.order_id)
+                UserProfileId = Guid.TryParse(op?.DecryptedData?.merchant_param1, out Guid profileId) ? profileId : Guid.Empty,
+                TransactionRequestId = Guid.TryParse(op?.DecryptedData?.order_id, out Guid transactionId) ? transactionId : Guid.Empty
             };
             var res = dbCalls.GetCcAvenueResponse(_parameter);
             if (MerchantDetail != null)

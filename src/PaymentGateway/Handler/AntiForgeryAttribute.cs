@@ -47,7 +47,7 @@ namespace PaymentGateway.Handler
                 var badCounter = requestCoutner.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
 
                 var auditTB = TriggerAuditLog(authorizationContext, errorCode);
-                Shared.Helper.Logger.Error("errorCode " + errorCode + " " + JsonConvert.SerializeObject(auditTB));
+                Shared.Helper.Logger.Error("errorCode " + errorCode + " " + auditTB.PageAccessed);
                 Shared.Helper.Logger.Error($"OnAuthorization IP Address:{Shared.Helper.Environments.GetUserIpAddress} Bad Counter is {badCounter} With errorCode {errorCode}", exception);
                 throw;
             }
@@ -72,7 +72,7 @@ namespace PaymentGateway.Handler
 
             if (filterContext.ActionDescriptor.GetParameters() != null && filterContext.ActionDescriptor.GetParameters().Any())
             {
-                auditData.BodyData = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.ActionDescriptor.GetParameters());
+                auditData.BodyData = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.ActionDescriptor.GetParameters().Select(p => p.ParameterName));
             }
             if (filterContext.HttpContext.Request.Params != null && filterContext.HttpContext.Request.Params.Count > 0)
             {

@@ -43,6 +43,7 @@ namespace PaymentGateway.Helper
             {
                 _emailHelper.RunAsync(ex.GetExceptionMessages(), "CcAvenueHelper->BuildBody", Shared.Models.Enum.EmailType.EXCEPTION);
                 Shared.Helper.Logger.Error("CcAvenueHelper->BuildBody", ex);
+                throw;
             }
             return dictonary;
 

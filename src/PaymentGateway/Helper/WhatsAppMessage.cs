@@ -20,7 +20,7 @@ namespace PaymentGateway.Helper
         {
             try
             {
-                string url = $"https://api.callmebot.com/whatsapp.php?phone=+910000000000&apikey={Environments.WhatsAppURLKey}&text={message}";
+                string url = $"https://api.callmebot.com/whatsapp.php?phone=+910000000000&apikey={Environments.WhatsAppURLKey}&text={HttpUtility.UrlEncode(message)}";
 
                 using (var client = new HttpClient())
                 {
