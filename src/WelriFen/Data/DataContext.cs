@@ -13,7 +13,15 @@ namespace WelriFen.Data
             using (SqlCommand cmd = new SqlCommand(str, new SqlConnection(ConString)))
             {
                 cmd.Connection.Open();
-                rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                try
+                {
+                    rdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                }
+                catch
+                {
+                    cmd.Connection.Dispose();
+                    throw;
+                }
             }
             return rdr;
         }
@@ -21,7 +29,8 @@ namespace WelriFen.Data
         public int ExecuteQuery(string str)
         {
             int rowAffected;
-            using (SqlCommand cmd = new SqlCommand(str, new SqlConnection(ConString)))
+            using (SqlConnection con = new SqlConnection(ConString))
+            using (SqlCommand cmd = new SqlCommand(str, con))
             {
                 if (cmd.Connection.State == ConnectionState.Closed)
                 {
@@ -36,7 +45,8 @@ namespace WelriFen.Data
         public int ExecuteQuery(string str, SqlParameter[] parameters)
         {
             int rowAffected;
-            using (SqlCommand cmd = new SqlCommand(str, new SqlConnection(ConString)))
+            using (SqlConnection con = new SqlConnection(ConString))
+            using (SqlCommand cmd = new SqlCommand(str, con))
             {
                 if (parameters != null)
                 {

@@ -180,7 +180,7 @@ namespace WelriFen.Service
             {
                 ArgumentData.APIStatusMessage = webEx.Message;
                 Helper.LogWrite(webEx, "");
-                return true;
+                return false;
             }
         }
 

@@ -106,7 +106,7 @@ namespace WelriFen.Service
                 ArgumentData.APIStatusMessage = ex.Message;
                 ArgumentData.APIStatus = "Failed";
                 Helper.LogWrite(ex, "");
-                return true;
+                return false;
             }
 
         }
@@ -138,7 +138,7 @@ namespace WelriFen.Service
             {
                 Helper.LogWrite(ex, "");
             }
-            return response.success;
+            return response?.success ?? false;
         }
     }
 
