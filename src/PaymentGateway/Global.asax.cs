@@ -55,10 +55,10 @@ namespace PaymentGateway
             LogIncomingRequest(Req);
             if (ValidateUrl(Req))
             {
-                int banRequestCont = DI.GetService<IBadRequestCounter>().GetBadRequestCount(ipAddress);
-                if (banRequestCont >= Environments.MaxAllowedFakeHits)
+                int banRequestCount = DI.GetService<IBadRequestCounter>().GetBadRequestCount(ipAddress);
+                if (banRequestCount >= Environments.MaxAllowedFakeHits)
                 {
-                    Logger.Error( $"Application_BeginRequest ->Application_BeginRequest->ValidateUrl banRequestCont {banRequestCont}");
+                    Logger.Error( $"Application_BeginRequest ->Application_BeginRequest->ValidateUrl banRequestCount {banRequestCount}");
                     Response.Redirect("~/ErrorHandler/UnAuthorized", true);
                 }
                 if (!string.IsNullOrEmpty(Req.CurrentExecutionFilePath))

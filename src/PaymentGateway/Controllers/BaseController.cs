@@ -82,7 +82,7 @@ namespace PaymentGateway.Controllers
             bool status = true;
             var isEnumerable = typeof(T).BaseType.Name == "Array";
             object checkObj = null;
-            Dictionary<string, object> dictonaryOut = null;
+            Dictionary<string, object> dictionaryOut = null;
             if (isEnumerable)
             {
                 var outDatas = outData1 as IList<object>;
@@ -94,7 +94,7 @@ namespace PaymentGateway.Controllers
                 {
                     datas.Add(item.ToDictionary());
                 }
-                dictonaryOut = datas.SelectMany(x => x).ToDictionaryEx(x => x.Key, x => x.Value);
+                dictionaryOut = datas.SelectMany(x => x).ToDictionaryEx(x => x.Key, x => x.Value);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace PaymentGateway.Controllers
                 var template = httpClient.GetStringAsync(surl).Result;
                 if (isEnumerable)
                 {
-                    outData = ReflectionReplace<IDictionary<string, object>>(template, dictonaryOut);
+                    outData = ReflectionReplace<IDictionary<string, object>>(template, dictionaryOut);
                 }
                 else
                 {

@@ -76,13 +76,13 @@ namespace PaymentGateway.Controllers
 
                             }
                             shortUrl.hostname = Request.Url.Host;
-                            var shortReponse = string.IsNullOrEmpty(pgResponse.ShortUrl) ? shortUrl.GenerateShortLink(profile, trans) : new Shared.Models.Google.Shortner.UrlShortnerResponse() { shortUrl = pgResponse.ShortUrl };
+                            var shortResponse = string.IsNullOrEmpty(pgResponse.ShortUrl) ? shortUrl.GenerateShortLink(profile, trans) : new Shared.Models.Google.Shortner.UrlShortnerResponse() { shortUrl = pgResponse.ShortUrl };
                             if (string.IsNullOrEmpty(pgResponse.ShortUrl))
                             {
-                                if (!string.IsNullOrEmpty(shortReponse?.shortUrl))
+                                if (!string.IsNullOrEmpty(shortResponse?.shortUrl))
                                 {
-                                    dbCalls.UpdatePaymentURL(trans, shortReponse?.shortUrl);
-                                    pgResponse.ShortUrl = shortReponse.shortUrl;
+                                    dbCalls.UpdatePaymentURL(trans, shortResponse?.shortUrl);
+                                    pgResponse.ShortUrl = shortResponse.shortUrl;
                                 }
                             }
 

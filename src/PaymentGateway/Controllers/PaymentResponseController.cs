@@ -251,16 +251,16 @@ namespace PaymentGateway.Controllers
             var time = DateTime.Now.ToString() + " ";
             Logger.Info(logInfo + "End Status " + resp.ResponseStatus.ToString());
             shortUrl.hostname = Request.Url.Host;
-            var shortReponse = string.IsNullOrEmpty(resp.ShortUrl) ? shortUrl.GenerateShortLink(op?.DecryptedData?.merchant_param1, op?.DecryptedData?.order_id) : new UrlShortnerResponse() { shortUrl = resp.ShortUrl };
+            var shortResponse = string.IsNullOrEmpty(resp.ShortUrl) ? shortUrl.GenerateShortLink(op?.DecryptedData?.merchant_param1, op?.DecryptedData?.order_id) : new UrlShortnerResponse() { shortUrl = resp.ShortUrl };
             if (string.IsNullOrEmpty(resp.ShortUrl))
             {
-                if (!string.IsNullOrEmpty(shortReponse?.shortUrl) && Guid.TryParse(op?.DecryptedData?.order_id, out Guid orderId))
+                if (!string.IsNullOrEmpty(shortResponse?.shortUrl) && Guid.TryParse(op?.DecryptedData?.order_id, out Guid orderId))
                 {
-                    dbCalls.UpdatePaymentURL(orderId, shortReponse?.shortUrl);
+                    dbCalls.UpdatePaymentURL(orderId, shortResponse?.shortUrl);
                 }
             }
-            string message = resp.ResponseStatus == Status.Completed ? "New Payment is " + Status.Completed.ToString() + " Done at " + shortReponse?.shortUrl + " for " + resp.Amount + " at " + time : "New Payment is " + Status.Rejected.ToString() + " at " + shortReponse?.shortUrl + " for " + resp.Amount + " at " + time + " due to " + resp.FailureMessage;
-            resp.ShortUrl = shortReponse?.shortUrl;
+            string message = resp.ResponseStatus == Status.Completed ? "New Payment is " + Status.Completed.ToString() + " Done at " + shortResponse?.shortUrl + " for " + resp.Amount + " at " + time : "New Payment is " + Status.Rejected.ToString() + " at " + shortResponse?.shortUrl + " for " + resp.Amount + " at " + time + " due to " + resp.FailureMessage;
+            resp.ShortUrl = shortResponse?.shortUrl;
             whatsAppHelper.TriggerWhatsApp(message);
             time = time + DateTime.Now.ToString() + " ";
             emailHelper.SendMailWithBuildingBody(logInfo, new object[] { resp, op?.DecryptedData, MerchantDetail });

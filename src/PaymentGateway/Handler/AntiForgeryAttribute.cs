@@ -11,13 +11,13 @@ namespace PaymentGateway.Handler
 {
     public class AntiForgeryAttribute : IAuthorizationFilter
     {
-        private readonly IAuditTrial mySql;
-        private readonly IBadRequestCounter requestCoutner;
+        private readonly IAuditTrial auditTrial;
+        private readonly IBadRequestCounter requestCounter;
 
-        public AntiForgeryAttribute(IAuditTrial _mysql, IBadRequestCounter _requestCoutner)
+        public AntiForgeryAttribute(IAuditTrial _auditTrial, IBadRequestCounter _requestCounter)
         {
-            mySql = _mysql;
-            requestCoutner = _requestCoutner;
+            auditTrial = _auditTrial;
+            requestCounter = _requestCounter;
         }
 
         public void OnAuthorization(AuthorizationContext authorizationContext)
@@ -44,7 +44,7 @@ namespace PaymentGateway.Handler
             catch (Exception exception)
             {
                 var errorCode = Shared.Helper.Environments.GetUserTrackerId;
-                var badCounter = requestCoutner.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
+                var badCounter = requestCounter.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
 
                 var auditTB = TriggerAuditLog(authorizationContext, errorCode);
                 Shared.Helper.Logger.Error("errorCode " + errorCode + " " + auditTB.PageAccessed);
@@ -83,7 +83,7 @@ namespace PaymentGateway.Handler
 
             auditData.Headers = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.HttpContext.Request.Headers.ToDictionary());
 
-            mySql.InsertAuditTrail(auditData);
+            auditTrial.InsertAuditTrail(auditData);
             return auditData;
         }
 

@@ -13,17 +13,17 @@ namespace PaymentGateway.Handler
 {
     public class UserAuditFilter : ActionFilterAttribute
     {
-        private readonly IAuditTrial mySql;
+        private readonly IAuditTrial auditTrial;
         private const string StopwatchKey = "AuditStopWatch";
 
-        public UserAuditFilter(IAuditTrial _mysql)
+        public UserAuditFilter(IAuditTrial _auditTrial)
         {
-            mySql = _mysql;
+            auditTrial = _auditTrial;
         }
 
         public override void OnActionExecuting(ActionExecutingContext filterContext)
         {
-            AuditTB auditData = GenerateBaseAUditData();
+            AuditTB auditData = GenerateBaseAuditData();
             string actionName = filterContext.ActionDescriptor.ActionName;
             string controllerName = filterContext.ActionDescriptor.ControllerDescriptor.ControllerName;
             var request = filterContext.HttpContext.Request;
@@ -39,7 +39,7 @@ namespace PaymentGateway.Handler
 
             auditData.Headers = Newtonsoft.Json.JsonConvert.SerializeObject(filterContext.HttpContext.Request.Headers.ToDictionary());
 
-            mySql.InsertAuditTrail(auditData);
+            auditTrial.InsertAuditTrail(auditData);
 
 
             var stopwatch = Stopwatch.StartNew();
@@ -51,7 +51,7 @@ namespace PaymentGateway.Handler
             base.OnActionExecuting(filterContext);
         }
 
-        private static AuditTB GenerateBaseAUditData()
+        private static AuditTB GenerateBaseAuditData()
         {
             AuditTB auditData = new AuditTB();
             auditData.UserID = Shared.Helper.Environments.GetUserTrackerId;
@@ -73,9 +73,9 @@ namespace PaymentGateway.Handler
                 Logger.Info(be1.ToString());
                 filterContext.HttpContext.Items.Remove(StopwatchKey);
             }
-            var auditData = GenerateBaseAUditData();
+            var auditData = GenerateBaseAuditData();
             auditData.BodyData = $"OnResultExecuted-> Exception Handled: {filterContext.ExceptionHandled} IsCancelled: {filterContext.Canceled}";
-            mySql.InsertAuditTrail(auditData);
+            auditTrial.InsertAuditTrail(auditData);
 
             base.OnActionExecuted(filterContext);
         }

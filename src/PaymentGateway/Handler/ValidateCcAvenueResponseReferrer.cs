@@ -6,13 +6,13 @@ namespace PaymentGateway.Handler
 {
     public class ValidateCcAvenueResponseReferrer : ActionFilterAttribute
     {
-        private readonly IBadRequestCounter requestCoutner;
+        private readonly IBadRequestCounter requestCounter;
         private readonly IEmailHelper emailHelper;
 
-        public ValidateCcAvenueResponseReferrer(IBadRequestCounter _requestCoutner, IEmailHelper EmailHelper)
+        public ValidateCcAvenueResponseReferrer(IBadRequestCounter _requestCounter, IEmailHelper EmailHelper)
         {
             emailHelper = EmailHelper;
-            requestCoutner = _requestCoutner;
+            requestCounter = _requestCounter;
         }
 
 
@@ -37,7 +37,7 @@ namespace PaymentGateway.Handler
         }
         private void LogData(string errorType, string urlValue)
         {
-            var errorCode = requestCoutner.InsertBadRequest(Environments.GetUserIpAddress);
+            var errorCode = requestCounter.InsertBadRequest(Environments.GetUserIpAddress);
             Logger.Error(string.Format("ValidateCcAvenueResponseReferrer referrer {0} IP Address:{1} Bad Counter is {2} With errorCode {3} absoluteUri {4}", errorType, Environments.GetUserIpAddress, errorCode, Environments.GetUserTrackerId, urlValue));
         }
     }

@@ -8,11 +8,11 @@ namespace PaymentGateway.Handler
 {
     public class ValidateReCaptchaAttribute : ActionFilterAttribute
     {
-        private readonly IBadRequestCounter requestCoutner;
+        private readonly IBadRequestCounter requestCounter;
 
-        public ValidateReCaptchaAttribute(IBadRequestCounter _requestCoutner)
+        public ValidateReCaptchaAttribute(IBadRequestCounter _requestCounter)
         {
-            requestCoutner = _requestCoutner;
+            requestCounter = _requestCounter;
         }
         public ValidateReCaptchaAttribute() : this(DI.GetService<IBadRequestCounter>())
         {
@@ -25,7 +25,7 @@ namespace PaymentGateway.Handler
 
             if (string.IsNullOrEmpty(captchaToken))
             {
-                var badCounter = requestCoutner.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
+                var badCounter = requestCounter.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
                 Logger.Error($"ValidateReCaptchaAttribute IP Address:{Shared.Helper.Environments.GetUserIpAddress} Bad Counter is {badCounter} With errorCode {Shared.Helper.Environments.GetUserTrackerId}");
             }
             else
@@ -62,7 +62,7 @@ namespace PaymentGateway.Handler
                 }
                 catch (Exception exception)
                 {
-                    var badCounter = requestCoutner.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
+                    var badCounter = requestCounter.InsertBadRequest(Shared.Helper.Environments.GetUserIpAddress);
                     Logger.Error($"ReCaptchaVerify IP Address:{Shared.Helper.Environments.GetUserIpAddress} Bad Counter is {badCounter} With errorCode {Shared.Helper.Environments.GetUserTrackerId}", exception);
                 }
             }

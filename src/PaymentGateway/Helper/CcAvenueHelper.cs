@@ -33,11 +33,11 @@ namespace PaymentGateway.Helper
 
             var apiDetails = _DbCalls.GetApiDetails(hostName);
             if (apiDetails == null) { throw new Exception("Api Details are null 1 HostName " + hostName); }
-            var dictonary = new Dictionary<string, object>();
+            var dictionary = new Dictionary<string, object>();
             try
             {
-                dictonary.Add("access_code", apiDetails.AccessCode);
-                dictonary.Add("encRequest", BuildEncryptRequest(request, apiDetails));
+                dictionary.Add("access_code", apiDetails.AccessCode);
+                dictionary.Add("encRequest", BuildEncryptRequest(request, apiDetails));
             }
             catch (Exception ex)
             {
@@ -45,7 +45,7 @@ namespace PaymentGateway.Helper
                 Shared.Helper.Logger.Error("CcAvenueHelper->BuildBody", ex);
                 throw;
             }
-            return dictonary;
+            return dictionary;
 
         }
 
@@ -108,10 +108,10 @@ namespace PaymentGateway.Helper
 
                 var dictionary = Params.Cast<string>().ToDictionary(k => Sanitizer.GetSafeHtmlFragment(k), v => Sanitizer.GetSafeHtmlFragment(Params[v]));  //do encoding for dictionary key and value both
 
-                var parapValue = JsonConvert.SerializeObject(dictionary);
+                var paramsJson = JsonConvert.SerializeObject(dictionary);
 
-                paymentGatewayResponse.DecryptedData = JsonConvert.DeserializeObject<DecryptedPaymentGatewayResponse>(parapValue);
-                Shared.Helper.Logger.Info($"DecryptData->DecryptedData Object {parapValue}");
+                paymentGatewayResponse.DecryptedData = JsonConvert.DeserializeObject<DecryptedPaymentGatewayResponse>(paramsJson);
+                Shared.Helper.Logger.Info($"DecryptData->DecryptedData Object {paramsJson}");
             }
             catch (Exception exception1)
             {
