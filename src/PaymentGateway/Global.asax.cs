@@ -124,7 +124,7 @@ namespace PaymentGateway
         }
         private bool IsValidGuid(string sTrackerId)
         {
-            return (!string.IsNullOrEmpty(sTrackerId) && Guid.TryParse(sTrackerId, out Guid guid) && guid != System.Guid.Empty) ? true : false;
+            return (!string.IsNullOrEmpty(sTrackerId) && Guid.TryParse(sTrackerId, out Guid guid) && guid != System.Guid.Empty);
         }
         protected void Session_Start(object sender, EventArgs e)
         {

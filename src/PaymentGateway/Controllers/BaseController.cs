@@ -140,18 +140,17 @@ namespace PaymentGateway.Controllers
             finally
             {
                 httpClient?.Dispose();
-                httpClient = null;
             }
             outData = outData.Replace("$statusMessage$", successOrFailureMessage);
             if (outData != string.Empty)
             {
                 try
                 {
-                    var res = emailHelper.PGResponseSendMail(subject, emailAddress, null, null, outData);
+                    emailHelper.PGResponseSendMail(subject, emailAddress, null, null, outData);
                 }
                 catch (Exception ex)
                 {
-                    var resx = whatsAppHelper.TriggerWhatsApp($"{subject}>>{ex.GetExceptionMessages()}");
+                    whatsAppHelper.TriggerWhatsApp($"{subject}>>{ex.GetExceptionMessages()}");
                 }
             }
         }

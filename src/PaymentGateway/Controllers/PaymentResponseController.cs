@@ -68,7 +68,7 @@ namespace PaymentGateway.Controllers
 
         private PGStatusResponse ExtractData(FormCollection formCollection, string logInfo)
         {
-            PaymentGatewayResponse op = new PaymentGatewayResponse();
+            PaymentGatewayResponse op;
             Logger.Info(logInfo + formCollection.ToJson());
             var val = formCollection.GetSanitizedValue("encResp");
             var orderno = formCollection.GetSanitizedValue("orderNo");
@@ -168,7 +168,7 @@ namespace PaymentGateway.Controllers
                                     Amount = decryptedData.amount,
                                     RequestedOn = MerchantDetail.RequestOn.ToString(),
                                     TranxReqId = MerchantDetail.RequestId,
-                                    Status = ((amountValStatus && decryptedData.OrderStatus) ? ((int)PaymentStatus.Completed) : ((int)PaymentStatus.Failed)),
+                                    Status = (amountValStatus && decryptedData.OrderStatus) ? PaymentStatus.Completed : PaymentStatus.Failed,
                                     Percentage = 4.0M
 
                                 });
@@ -262,7 +262,6 @@ namespace PaymentGateway.Controllers
             string message = resp.ResponseStatus == Status.Completed ? "New Payment is " + Status.Completed.ToString() + " Done at " + shortResponse?.shortUrl + " for " + resp.Amount + " at " + time : "New Payment is " + Status.Rejected.ToString() + " at " + shortResponse?.shortUrl + " for " + resp.Amount + " at " + time + " due to " + resp.FailureMessage;
             resp.ShortUrl = shortResponse?.shortUrl;
             whatsAppHelper.TriggerWhatsApp(message);
-            time = time + DateTime.Now.ToString() + " ";
             emailHelper.SendMailWithBuildingBody(logInfo, new object[] { resp, op?.DecryptedData, MerchantDetail });
             var _parameter = new MakePaymentRequest()
             {

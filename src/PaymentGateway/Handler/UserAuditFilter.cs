@@ -6,7 +6,6 @@ using Shared.Models.Handlers;
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Text;
 using System.Web.Mvc;
 
 namespace PaymentGateway.Handler
@@ -45,9 +44,7 @@ namespace PaymentGateway.Handler
             var stopwatch = Stopwatch.StartNew();
             filterContext.HttpContext.Items.Add(StopwatchKey, stopwatch);
 
-            StringBuilder be1 = new StringBuilder();
-            be1.Append(string.Format("Executing controller {0}, action {1}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName));
-            Logger.Info(be1.ToString());
+            Logger.Info(string.Format("Executing controller {0}, action {1}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName));
             base.OnActionExecuting(filterContext);
         }
 
@@ -68,9 +65,7 @@ namespace PaymentGateway.Handler
             {
                 stopwatch.Stop();
                 var time = stopwatch.ElapsedMilliseconds;
-                StringBuilder be1 = new StringBuilder();
-                be1.Append(string.Format("Finished executing controller {0},action {1} -time spent {2}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName, time));
-                Logger.Info(be1.ToString());
+                Logger.Info(string.Format("Finished executing controller {0},action {1} -time spent {2}", filterContext.ActionDescriptor.ControllerDescriptor.ControllerName, filterContext.ActionDescriptor.ActionName, time));
                 filterContext.HttpContext.Items.Remove(StopwatchKey);
             }
             var auditData = GenerateBaseAuditData();

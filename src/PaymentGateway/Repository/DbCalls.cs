@@ -42,7 +42,7 @@ namespace PaymentGateway.Repository
             DynamicParameters param = new DynamicParameters();
             param.Add("@Id", Id, DbType.Guid);
             param.Add("@link", Url, DbType.String);
-            ApiDetails result = ExecuteWithSingleOuput<ApiDetails>("UpdatePaymentURL", param);
+            ExecuteWithSingleOuput<ApiDetails>("UpdatePaymentURL", param);
         }
         /// <summary>
         /// Sends the customer's pay-now details to the procedure and returns the matching merchant
@@ -103,7 +103,6 @@ namespace PaymentGateway.Repository
         /// </summary>
         public MakePaymentResponse GetPaymentRequest(MakePaymentRequest request)
         {
-            MakePaymentResponse response = new MakePaymentResponse();
             DynamicParameters param = new DynamicParameters();
             param.Add("@Id", request.TransactionRequestId);
             param.Add("@ProfileId", request.UserProfileId);
@@ -201,9 +200,6 @@ namespace PaymentGateway.Repository
             // number happens at execution.
             param.Add("@mer_amount", request.mer_amount, DbType.Decimal);
             param.Add("@discount_value", request.discount_value);
-            // "@amount" is added again with the same value. Dapper keeps the latest value for a
-            // repeated name, so only one parameter is sent.
-            param.Add("@amount", request.amount);
             param.Add("@OrderIdInResponse", request.OrderIdInResponse);
             param.Add("@IsApprovedByValidated", request.IsApprovedByValidated);
             param.Add("@ValidationErrorCount", request.ValidationErrorCount);

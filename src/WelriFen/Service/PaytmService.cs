@@ -34,9 +34,7 @@ namespace WelriFen.Service
                 body.Add("merchantReferenceNo", upi_detail.MerchantReferenceNo);
                 body.Add("transactionAmount", Convert.ToInt32(Convert.ToDecimal(upi_detail.TransactionAmount, CultureInfo.InvariantCulture) * 100).ToString());
 
-                string signature = "";
-
-                signature = Checksum.generateSignature(body, tpSetting.Token);
+                string signature = Checksum.generateSignature(body, tpSetting.Token);
 
                 var jsonstr = new JavaScriptSerializer().Serialize(body);
                 jsonstr = jsonstr.Replace(@"\", "").Replace(@":""{", @":{").Replace("}\",", "},");
@@ -186,7 +184,7 @@ namespace WelriFen.Service
 
         private static SqlParameter ToParameter(string name, string value)
         {
-            return new SqlParameter(name, (object)value ?? string.Empty);
+            return new SqlParameter(name, value ?? string.Empty);
         }
     }
 }

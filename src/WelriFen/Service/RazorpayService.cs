@@ -26,8 +26,7 @@ namespace WelriFen.Service
                 request.externalRefNumber = ArgumentData.merchantTransactionId;
                 request.pushTo.deviceId = upi_detail.TID;
                 request.mode = upi_detail.PayMethod == "" ? "ALL" : upi_detail.PayMethod;
-                request.pushTo.deviceId = upi_detail.TID;
-                                
+
                 string Req = JsonConvert.SerializeObject(request);
 
                 var client = new HttpClient();
@@ -36,7 +35,6 @@ namespace WelriFen.Service
 
                 getToken = client.PostAsync(txnURL, content);
 
-                var httpResponse = getToken.Result;
                 var statuscode = getToken.Result.StatusCode;
                 var Res = getToken.Result.Content.ReadAsStringAsync().Result;
 
