@@ -62,7 +62,7 @@ namespace PaymentGateway.Controllers
             filterContext.Result = RedirectToAction("Index", "ErrorHandler");
         }
 
-        protected ActionResult MakePaymentErrorView(string message = "You are not authorized to perform payment, Contact your provider with reference Id: ")
+        protected ActionResult MakePaymentErrorView(string message = constants.NotAuthorizedMessage)
         {
             emailHelper.RunAsync("redirect request came", "Redirect REquest", EmailType.LogExceptionEmail, "");
             return RedirectToAction("Index", "MakePayment", new { message = message + Environments.GetUserTrackerId });

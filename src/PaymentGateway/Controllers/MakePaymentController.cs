@@ -98,7 +98,7 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", "Initiate", "IF Condition Failed. ProfileId: ", profileId, " TransactionRequestId: ", transactionRequestId);
             }
-            return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+            return MakePaymentErrorView(constants.NotAuthorizedMessage);
         }
         public ViewResult ReturnView(string Name, object data)
         {
@@ -116,14 +116,14 @@ namespace PaymentGateway.Controllers
                 if (Request == null)
                 {
                     LogData("MakePayment", "PayMerchant", "Request Data is in null, ");
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
                 var rawAgentCode = StringExtension.GetSanitizedValue(Request.AgentCode);
                 if (string.IsNullOrEmpty(rawAgentCode))
                 {
                     LogData("MakePayment", "PayMerchant", "agentCode Is Not Valid. Raw Value is " + Request.AgentCode);
 
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
 
                 }
 
@@ -133,7 +133,7 @@ namespace PaymentGateway.Controllers
                 {
                     LogData("MakePayment", "PayMerchant", "agentCode Is Not InCorrect " + Request.AgentCode);
 
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
                 var clientRequest = PerformBasicValidation(Request, "PayMerchant");
                 if (clientRequest != null)
@@ -142,7 +142,7 @@ namespace PaymentGateway.Controllers
                 if (cacheValue.Dealer == Guid.Empty)
                 {
                     LogData("MakePayment", "PayMerchant", "MerchantDealer Is Empty ");
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
                 cacheValue.RequestOn = DateTime.Now;
                 var key = KeyGenerator.NewKey(Request.UserId, Request.RequestId, Request.Dealer);
@@ -157,7 +157,7 @@ namespace PaymentGateway.Controllers
             {
                 Logger.Error($"MakePayment ->Create", ex);
                 emailHelper.RunAsync(ex.GetExceptionMessages(), "Exception MakePayment->Create", Shared.Models.Enum.EmailType.ExceptionOccured);
-                return MakePaymentErrorView("Please Contact your provider some exception Occurred, Share the reference Id: ");
+                return MakePaymentErrorView(constants.UnExpectedErrorMessage);
             }
         }
 
@@ -169,44 +169,44 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", methodHit, "Response Data Check1 Object is not null, " + response.Check1);
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             if (!string.IsNullOrEmpty(response.Check2))
             {
                 LogData("MakePayment", methodHit, "Response Data Check2 Object is not null, " + response.Check2);
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             if (response.ConfirmCheckBox)
             {
                 LogData("MakePayment", methodHit, "Response Data ConfirmCheckBox is true");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             if (!response.AgreeCheckBox)
             {
                 LogData("MakePayment", methodHit, "Response Data AgreeCheckBox is false, ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             if (string.IsNullOrEmpty(response.DummyData))
             {
                 LogData("MakePayment", methodHit, "Response Data DummyData Object is Empty, ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             if (response.UserId == Guid.Empty)
             {
                 LogData("MakePayment", methodHit, "Response Data UserId Object is Empty, ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
 
             if (response.RequestId == Guid.Empty)
             {
                 LogData("MakePayment", "Create", "Response Data RequestId Object is Empty, ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             var encryptionKeyContent = KeyGenerator.NewKey(response.UserId, response.RequestId);
             LogData("Cache key", encryptionKeyContent);
@@ -215,14 +215,14 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", "Create", "Decrypt Object is in null, " + encryptionKeyContent + " >>> ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
 
             if (decryptObj.ResponseStatus != Status.Completed)
             {
                 LogData("MakePayment", "Create", "Decrypt Object Status is false, " + encryptionKeyContent + " >>> ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
 
             if (decryptObj.RequestId != response.RequestId
@@ -230,7 +230,7 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", "Create", "Decrypt RequestId and UserId Doesnot Match with Response RequestId and UserId, RequestId>>" + decryptObj.RequestId.ToString() + ">>" + response.RequestId.ToString() + " , UserId>>" + decryptObj.UserId.ToString() + ">>" + response.UserId.ToString() + " >>> errorcode >> ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
 
             cacheValue = redisHelper.Get<MakePaymentResponse>(encryptionKeyContent);
@@ -239,7 +239,7 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", "Create", "cacheValue Object is null or cacheValue Status is false, ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
 
             if (cacheValue.DummyData != response.DummyData)
@@ -250,12 +250,12 @@ namespace PaymentGateway.Controllers
                 if (badReqCount >= 50)
                 {
                     Shared.Helper.Logger.Error($"MakePayment BadRequestCount is {badReqCount}");
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
                 else
                 {
                     LogData("MakePayment", "Create", "cacheValue DummyData is not match with response's DummyData, cache->" + cacheValue.DummyData + " response->" + response.DummyData + " decryptObj->" + decryptObj.DummyData);
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
             }
 
@@ -264,7 +264,7 @@ namespace PaymentGateway.Controllers
             {
                 LogData("MakePayment", "Create", "Decrypt RequestId and UserId Doesnot Match with cacheValue RequestId and UserId, RequestId>>" + decryptObj.RequestId.ToString() + ">>" + cacheValue.RequestId.ToString() + " , UserId>>" + decryptObj.UserId.ToString() + ">>" + cacheValue.UserId.ToString() + " >>> errorcode >> ");
 
-                return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                return MakePaymentErrorView(constants.NotAuthorizedMessage);
             }
             cacheValue.Amount = response.Amount;
 
@@ -294,7 +294,7 @@ namespace PaymentGateway.Controllers
                 {
                     LogData("MakePayment", "Create", "Response Data is in null, ");
 
-                    return MakePaymentErrorView("You are not authorized to perform payment, Contact your provider with reference Id: ");
+                    return MakePaymentErrorView(constants.NotAuthorizedMessage);
                 }
 
                 var clientRequest = PerformBasicValidation(response, "Create");
@@ -309,7 +309,7 @@ namespace PaymentGateway.Controllers
             catch (Exception ex)
             {
                 Logger.Error($"MakePayment ->Create", ex);
-                return MakePaymentErrorView("Please Contact your provider some exception Occurred, Share the reference Id: ");
+                return MakePaymentErrorView(constants.UnExpectedErrorMessage);
             }
 
         }
