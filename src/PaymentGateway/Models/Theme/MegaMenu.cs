@@ -38,7 +38,7 @@ namespace PaymentGateway.Models.Theme
         public List<ChildMenu> ChildMenu { get; set; }
     }
     /// <summary>
-    /// Inherits ChildMenu, so a child item can hold its own nested children.
+    /// Inherits MainMenu, so a child item can hold its own nested children.
     /// </summary>
     public class ChildMenu : MainMenu
     {
